@@ -1,4 +1,4 @@
-namespace CityWorksService {
+namespace CityWorksService.Properties {
     
     
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]

@@ -1,4 +1,5 @@
-using CityWorksService.CityWorksAPI.Models;
+using CityWorksAPI.Models;
+using CityWorksService.Properties;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -233,7 +234,7 @@ namespace CityWorksService
             return request;
         }
 
-        public static T PerformDMTGet<T>(string method)
+        public static T PerformOBRAZOGet<T>(string method)
         {
             return getResponse<T>(MakeServiceRequest (Settings.Default.JalrarelURL, method, true));
         }
@@ -270,7 +271,7 @@ namespace CityWorksService
             return request;
         }
 
-        public static T JsonPostDMT<T>(string webFunc, string post)
+        public static T JsonPostOBRAZO<T>(string webFunc, string post)
         {
             HttpWebRequest request = postRequest(Settings.Default.JalrarelURL, webFunc, post, true);
             if (request != null)

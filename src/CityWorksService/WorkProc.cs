@@ -342,7 +342,7 @@ namespace CityWorksService
                         {
                             string f2 = string.Format("{0}images\\image{1}.jpg", path, i.Id);
                             files.Add(f2);
-                            saveImage(f, f2, string.Format("SR: {0}", i.RequestId), i.Lat, i.Lon);
+                            saveImage(f, f2, string.Format("SR: {0}", i.RequestId), (double)i.Lat, (double)i.Lon);
                             idList.RequestIds.Add(i.Id.ToString());
 
                             string jsonValues;

@@ -7,6 +7,11 @@ namespace CityWorksAPI.Models
     public class APIResponse
     {
         /// <summary>
+        /// The Status of a call that succeeded.
+        /// </summary>
+        public const int ResponseOK = 0;
+
+        /// <summary>
         /// A free-form JSON payload. Its shape depends on the call.
         /// </summary>
         public JToken Value

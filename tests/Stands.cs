@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using CityWorksService.Properties;
+using NorleRio;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CityWorksService.Tests
+{
+    /// <summary>
+    /// The tests' way to the stand-ins that the README's test command starts: the database through
+    /// NorleRio itself, and the portal's state file.
+    /// </summary>
+    static class Stands
+    {
+        public static readonly MessLog Log = new MessLog("log\\tests.log", true, true, true);
+
+        public static string LogText()
+        {
+            return File.ReadAllText(Path.Combine(MessLog.ApplicationPath(), "log", "tests.log"));
+        }
+
+        /// <summary>Runs one statement; values are given as name, value pairs and bound as parameters.</summary>
+        public static int Sql(string sql, params object[] nameValues)
+        {
+            using (SqlStmt stmt = new SqlStmt("MainConn"))
+            {
+                stmt.Mess = Log;
+                for (int i = 0; i + 1 < nameValues.Length; i += 2)
+                    stmt.Add(nameValues[i], nameValues[i + 1]);
+                stmt.DoSQL(sql, false);
+                Assert.Equal(string.Empty, stmt.LastError);
+                return stmt.RowsAffected;
+            }
+        }
+
+        public static string Scalar(string sql, params object[] nameValues)
+        {
+            using (SqlStmt stmt = new SqlStmt("MainConn"))
+            {
+                for (int i = 0; i + 1 < nameValues.Length; i += 2)
+                    stmt.Add(nameValues[i], nameValues[i + 1]);
+                return stmt.DoSQL(sql) ? myConvert.ToString(stmt.ofetch(0)) : null;
+            }
+        }
+
+        public static void ClearDatabase()
+        {
+            foreach (string table in new[] { "request", "requestcomment", "servicerequestcomment", "workorder", "requestworkorder", "requestattachment", "activitylink", "employee" })
+                Sql("DELETE FROM azteca." + table);
+            Sql("DELETE FROM cwrca.cw_rca");
+        }
+
+        public static int AddRequest(int problemSid, int daysOld, string location)
+        {
+            Sql("INSERT INTO azteca.request (problemsid, status, datetimeinit, srx, sry, problocation) VALUES (@p, 'OPEN', ADDDATE(SYSDATE, -@d), 612345.5, 4812345.25, @loc)",
+                "@p", problemSid, "@d", daysOld, "@loc", location);
+            return int.Parse(Scalar("SELECT MAX(requestid) FROM azteca.request"));
+        }
+    }
+}

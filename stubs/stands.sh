@@ -18,8 +18,7 @@ start)
   [ -f "$run/portal.json" ] || cp "$here/portal-seed.json" "$run/portal.json"
   node "$here/cityworks.js" 8181 /tmp/cityworks-stub/attachments > "$run/cityworks.log" 2>&1 & echo $! > "$run/cityworks.pid"
   node "$here/portal.js" 8182 "$run/portal.json" 'serviceuser|portal-secret' "$here/images" > "$run/portal.log" 2>&1 & echo $! > "$run/portal.pid"
-  node "$here/node_modules/.bin/s3rver" -d "$run/s3" -a 127.0.0.1 -p 4568 --service-endpoint s3.test \
-    --configure-bucket patrol-attachments > "$run/s3rver.log" 2>&1 & echo $! > "$run/s3rver.pid"
+  node "$here/s3.js" 4568 "$run/s3" test patrol-attachments > "$run/s3rver.log" 2>&1 & echo $! > "$run/s3rver.pid"
   for p in 8181 8182 4568; do
     for _ in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/$p) 2>/dev/null && break; sleep 0.2; done
   done

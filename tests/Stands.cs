@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using CityWorksService.Properties;
 using NorleRio;
@@ -15,6 +16,27 @@ namespace CityWorksService.Tests
     static class Stands
     {
         public static readonly MessLog Log = new MessLog("log\\tests.log", true, true, true);
+
+        /// <summary>
+        /// The service's settings as tests/App.config gives them. Under the xunit runner Mono's settings
+        /// provider looks for the entry program's config, and the test domain has none: the values are
+        /// copied over from the test assembly's config.
+        /// </summary>
+        public static Settings Config
+        {
+            get
+            {
+                if (!configured)
+                {
+                    ClientSettingsSection section = (ClientSettingsSection)ConfigurationManager.GetSection("applicationSettings/CityWorksService.Properties.Settings");
+                    foreach (SettingElement e in section.Settings)
+                        Settings.Default[e.Name] = Convert.ChangeType(e.Value.ValueXml.InnerText, Settings.Default.Properties[e.Name].PropertyType);
+                    configured = true;
+                }
+                return Settings.Default;
+            }
+        }
+        private static bool configured;
 
         public static string LogText()
         {

@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using CityWorksService.Properties;
+using Newtonsoft.Json.Linq;
 using NorleRio;
 using Xunit;
 
@@ -43,6 +44,18 @@ namespace CityWorksService.Tests
             return File.ReadAllText(Path.Combine(MessLog.ApplicationPath(), "log", "tests.log"));
         }
 
+        public static void ClearLog()
+        {
+            File.WriteAllText(Path.Combine(MessLog.ApplicationPath(), "log", "tests.log"), string.Empty);
+        }
+
+        /// <summary>Sets the Cityworks token that WebService holds (empty: log in on the next call).</summary>
+        public static void SetToken(string token, DateTime expires)
+        {
+            typeof(WebService).GetField("cityWorksToken", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, token);
+            typeof(WebService).GetField("cityWorksExpires", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, expires);
+        }
+
         /// <summary>Runs one statement; values are given as name, value pairs and bound as parameters.</summary>
         public static int Sql(string sql, params object[] nameValues)
         {
@@ -72,6 +85,23 @@ namespace CityWorksService.Tests
             foreach (string table in new[] { "request", "requestcomment", "servicerequestcomment", "workorder", "requestworkorder", "requestattachment", "activitylink", "employee" })
                 Sql("DELETE FROM azteca." + table);
             Sql("DELETE FROM cwrca.cw_rca");
+            string[] logins = { "PATROLSERVICE", "SEYSUPERVISOR", "swysupervisor", "CYSUPERVISOR", "NYSUPERVISOR" };
+            for (int i = 0; i < logins.Length; i++)
+                Sql("INSERT INTO azteca.employee (employeesid, loginname, uniquename, password) VALUES (@sid, @login, @name, @pass)",
+                    "@sid", 10 + i, "@login", logins[i], "@name", "Sam " + logins[i], "@pass", i == 0 ? "patrol-pass" : "x");
+        }
+
+        /// <summary>The portal stand-in's state file, as stubs/stands.sh starts it.</summary>
+        public static readonly string PortalFile = Path.Combine(MessLog.ApplicationPath(), "..", "..", "..", "..", ".run", "portal.json");
+
+        public static JObject Portal()
+        {
+            return JObject.Parse(File.ReadAllText(PortalFile));
+        }
+
+        public static void SetPortal(object state)
+        {
+            File.WriteAllText(PortalFile, JObject.FromObject(state).ToString());
         }
 
         public static int AddRequest(int problemSid, int daysOld, string location)

@@ -15,7 +15,8 @@ const filesRoot = process.argv[3] || '/tmp/cityworks-stub/attachments';
 const db = mysql.createPool({ host: '127.0.0.1', port: 3307, user: 'cwservice', password: 'cwservice', dateStrings: true, decimalNumbers: true });
 const tokens = new Map(); // token -> employee row
 
-const ok = (value) => ({ Status: 0, Message: '', Value: value });
+// Members without a value are left out, as the service's models hold no nulls for dates and numbers.
+const ok = (value) => ({ Status: 0, Message: '', Value: JSON.parse(JSON.stringify(value, (k, v) => (v === null ? undefined : v))) });
 const fail = (status, message) => ({ Status: status, Message: message, Value: null });
 const ids = (list) => (list || []).map(Number);
 const now = () => new Date();
@@ -181,7 +182,8 @@ async function addAttachment(d, file, user) {
   if (!file) return fail(1, 'No file');
   const requestId = Number(d.RequestId);
   if ((await requestsById([requestId])).length === 0) return fail(1, 'No such request');
-  const name = d.Filename || d.Attachment || file.name;
+  // A client on Windows names the file by its path: the name is what follows its last separator.
+  const name = path.win32.basename(d.Filename || d.Attachment || file.name);
   fs.mkdirSync(path.join(filesRoot, String(requestId)), { recursive: true });
   fs.writeFileSync(path.join(filesRoot, String(requestId), name), file.content);
   const res = await q(`INSERT INTO azteca.requestattachment (requestid, attachedby, attachedbysid, attachment, attachmenttype, comments, datetimeattached)

@@ -25,6 +25,8 @@ start)
   ;;
 seed)
   mariadb --socket="$run/mariadb.sock" < "$here/azteca-seed.sql"
+  mkdir -p /tmp/cityworks-stub/attachments/4001
+  cp "$here/images/pothole.png" "/tmp/cityworks-stub/attachments/4001/resident photo.png"
   cp "$here/portal-seed.json" "$run/portal.json"
   ;;
 stop)

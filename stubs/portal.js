@@ -75,10 +75,16 @@ const calls = {
     }
     return done();
   },
-  // The location edits made on the portal that differ from what Cityworks last sent.
+  // The location edits made on the portal that differ from what Cityworks last sent; each is handed
+  // out once, and the request then shows it.
   'POST api/SRChange': (s, list) => list.map((l) => find(s, l.RequestId)).filter((r) => r && r.Edit &&
       (r.Edit.X !== r.SRX || r.Edit.Y !== r.SRY || r.Edit.ProbLocation !== r.ProbLocation))
-    .map((r) => ({ RequestId: r.RequestId, X: r.Edit.X, Y: r.Edit.Y, ProbLocation: r.Edit.ProbLocation })),
+    .map((r) => {
+      const edit = r.Edit;
+      delete r.Edit;
+      Object.assign(r, { SRX: edit.X, SRY: edit.Y, ProbLocation: edit.ProbLocation });
+      return { RequestId: r.RequestId, X: edit.X, Y: edit.Y, ProbLocation: edit.ProbLocation };
+    }),
   'GET api/SRImage': (s, body, query, host) => nothing(s.images.filter((i) => !i.Done).map((i) => ({
     Id: i.Id, RequestId: i.RequestId, URL: `http://${host}/images/${encodeURIComponent(i.File)}`, Lat: i.Lat, Lon: i.Lon,
   }))),

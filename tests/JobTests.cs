@@ -232,6 +232,7 @@ namespace CityWorksService.Tests
             Run();
             Assert.Equal("612400.500000 4812400.250000 Main St at 2nd Main St at 2nd",
                 Db("SELECT CONCAT_WS(' ', srx, sry, problocation, probaddress) FROM azteca.request"));
+            Assert.Null(Held(sr)["Edit"]);
         }
 
         [Fact]

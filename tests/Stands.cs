@@ -39,14 +39,16 @@ namespace CityWorksService.Tests
         }
         private static bool configured;
 
+        private static readonly string LogFile = Path.Combine(MessLog.ApplicationPath(), "log", "tests.log");
+
         public static string LogText()
         {
-            return File.ReadAllText(Path.Combine(MessLog.ApplicationPath(), "log", "tests.log"));
+            return File.ReadAllText(LogFile);
         }
 
         public static void ClearLog()
         {
-            File.WriteAllText(Path.Combine(MessLog.ApplicationPath(), "log", "tests.log"), string.Empty);
+            File.WriteAllText(LogFile, string.Empty);
         }
 
         /// <summary>Sets the Cityworks token that WebService holds (empty: log in on the next call).</summary>
@@ -56,14 +58,21 @@ namespace CityWorksService.Tests
             typeof(WebService).GetField("cityWorksExpires", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, expires);
         }
 
-        /// <summary>Runs one statement; values are given as name, value pairs and bound as parameters.</summary>
+        /// <summary>A statement on MainConn with values given as name, value pairs, bound as parameters.</summary>
+        private static SqlStmt Bound(object[] nameValues)
+        {
+            SqlStmt stmt = new SqlStmt("MainConn");
+            stmt.Mess = Log;
+            for (int i = 0; i + 1 < nameValues.Length; i += 2)
+                stmt.Add(nameValues[i], nameValues[i + 1]);
+            return stmt;
+        }
+
+        /// <summary>Runs one statement that returns no rows.</summary>
         public static int Sql(string sql, params object[] nameValues)
         {
-            using (SqlStmt stmt = new SqlStmt("MainConn"))
+            using (SqlStmt stmt = Bound(nameValues))
             {
-                stmt.Mess = Log;
-                for (int i = 0; i + 1 < nameValues.Length; i += 2)
-                    stmt.Add(nameValues[i], nameValues[i + 1]);
                 stmt.DoSQL(sql, false);
                 Assert.Equal(string.Empty, stmt.LastError);
                 return stmt.RowsAffected;
@@ -72,10 +81,8 @@ namespace CityWorksService.Tests
 
         public static string Scalar(string sql, params object[] nameValues)
         {
-            using (SqlStmt stmt = new SqlStmt("MainConn"))
+            using (SqlStmt stmt = Bound(nameValues))
             {
-                for (int i = 0; i + 1 < nameValues.Length; i += 2)
-                    stmt.Add(nameValues[i], nameValues[i + 1]);
                 return stmt.DoSQL(sql) ? myConvert.ToString(stmt.ofetch(0)) : null;
             }
         }

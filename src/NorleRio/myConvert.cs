@@ -15,6 +15,12 @@ namespace NorleRio
             return o == null || o is DBNull;
         }
 
+        // Numbers and dates also read an empty string as empty.
+        private static bool IsBlank(object o)
+        {
+            return IsEmpty(o) || o as string == string.Empty;
+        }
+
         public static string ToString(object o)
         {
             return IsEmpty(o) ? string.Empty : Convert.ToString(o, CultureInfo.InvariantCulture);
@@ -29,27 +35,27 @@ namespace NorleRio
 
         public static double ToDouble(object o)
         {
-            return IsEmpty(o) || o as string == string.Empty ? 0d : Convert.ToDouble(o, CultureInfo.InvariantCulture);
+            return IsBlank(o) ? 0d : Convert.ToDouble(o, CultureInfo.InvariantCulture);
         }
 
         public static decimal ToDecimal(object o)
         {
-            return IsEmpty(o) || o as string == string.Empty ? 0m : Convert.ToDecimal(o, CultureInfo.InvariantCulture);
+            return IsBlank(o) ? 0m : Convert.ToDecimal(o, CultureInfo.InvariantCulture);
         }
 
         public static int ToInt32(object o)
         {
-            return IsEmpty(o) || o as string == string.Empty ? 0 : Convert.ToInt32(o, CultureInfo.InvariantCulture);
+            return IsBlank(o) ? 0 : Convert.ToInt32(o, CultureInfo.InvariantCulture);
         }
 
         public static long ToInt64(object o)
         {
-            return IsEmpty(o) || o as string == string.Empty ? 0L : Convert.ToInt64(o, CultureInfo.InvariantCulture);
+            return IsBlank(o) ? 0L : Convert.ToInt64(o, CultureInfo.InvariantCulture);
         }
 
         public static DateTime ToDateTime(object o)
         {
-            return IsEmpty(o) || o as string == string.Empty ? DateTime.MinValue : Convert.ToDateTime(o, CultureInfo.InvariantCulture);
+            return IsBlank(o) ? DateTime.MinValue : Convert.ToDateTime(o, CultureInfo.InvariantCulture);
         }
 
         public static byte[] ToByteArray(object o)

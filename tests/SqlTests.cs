@@ -82,15 +82,20 @@ namespace CityWorksService.Tests
         [Fact]
         public void OracleInsertFromSqlHelperRuns()
         {
+            DateTime created = new DateTime(2026, 11, 30, 17, 5, 9);
             SqlHelper h = new SqlHelper(SqlHelper.dbType.Oracle);
             h.Add("REQUESTID", 77);
-            h.Add("RCAID", "it's 12");
+            h.Add("COMMENTS", "it's 12");
+            h.Add("DATECREATED", created);
             using (SqlStmt stmt = new SqlStmt("MainConn"))
             {
-                stmt.DoSQL(h.BuildInsert("INSERT INTO CWRCA.CW_RCA"));
+                stmt.DoSQL(h.BuildInsert("INSERT INTO AZTECA.SERVICEREQUESTCOMMENT"));
                 Assert.Equal(1, stmt.RowsAffected);
+                Assert.True(stmt.DoSQL("SELECT comments, datecreated FROM azteca.servicerequestcomment WHERE datecreated = "
+                    + SqlHelper.timeStamp(created, SqlHelper.dbType.Oracle)));
+                Assert.Equal("it's 12", stmt.fetch("comments"));
+                Assert.Equal(created, stmt.dtfetch("datecreated"));
             }
-            Assert.Equal("it's 12", Stands.Scalar("SELECT rcaid FROM cwrca.cw_rca WHERE requestid = 77"));
         }
 
         [Fact]

@@ -1,9 +1,11 @@
 // Stand-in for Oracle.DataAccess.Client (Oracle's unmanaged ODP.NET), which can't be had here.
 // Each class hands its work on to MariaDB through MySqlConnector. Sessions run in sql_mode=ORACLE;
-// the one Oracle construct MariaDB lacks, date arithmetic "SYSDATE - n" (n days before now), is
-// rewritten before the statement is sent.
+// the Oracle constructs MariaDB lacks are rewritten before the statement is sent: date arithmetic
+// "SYSDATE - n" (n days before now), and TO_DATE(text, 'format'), which becomes STR_TO_DATE with
+// the format's elements YYYY, MM, DD, HH24, MI and SS in MariaDB's notation.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Text.RegularExpressions;
@@ -122,6 +124,12 @@ namespace Oracle.DataAccess.Client
     public sealed class OracleCommand : IDisposable
     {
         private static readonly Regex DateArithmetic = new Regex(@"\bsysdate\s*-\s*(\d+(?:\.\d+)?)\b", RegexOptions.IgnoreCase);
+        private static readonly Regex ToDate = new Regex(@"\bto_date\s*\(\s*('(?:[^']|'')*'|[^,()']+?)\s*,\s*'([^']*)'\s*\)", RegexOptions.IgnoreCase);
+        private static readonly Regex DateElement = new Regex("YYYY|MM|DD|HH24|MI|SS", RegexOptions.IgnoreCase);
+        private static readonly Dictionary<string, string> DateSpecifier = new Dictionary<string, string>
+        {
+            { "YYYY", "%Y" }, { "MM", "%m" }, { "DD", "%d" }, { "HH24", "%H" }, { "MI", "%i" }, { "SS", "%s" }
+        };
         private readonly OracleConnection conn;
         private readonly MySqlCommand inner;
 
@@ -138,7 +146,9 @@ namespace Oracle.DataAccess.Client
         private MySqlCommand Prepare()
         {
             // Oracle's "SYSDATE - n" is n days before now; MariaDB would subtract a number.
-            inner.CommandText = DateArithmetic.Replace(CommandText, "(SYSDATE - INTERVAL $1 DAY)");
+            string sql = DateArithmetic.Replace(CommandText, "(SYSDATE - INTERVAL $1 DAY)");
+            inner.CommandText = ToDate.Replace(sql, m => "STR_TO_DATE(" + m.Groups[1].Value + ",'"
+                + DateElement.Replace(m.Groups[2].Value, e => DateSpecifier[e.Value.ToUpperInvariant()]) + "')");
             inner.CommandTimeout = CommandTimeout;
             inner.Transaction = conn.Current == null ? null : conn.Current.Inner;
             inner.Parameters.Clear();

@@ -184,11 +184,13 @@ async function addAttachment(d, file, user) {
   if ((await requestsById([requestId])).length === 0) return fail(1, 'No such request');
   // A client on Windows names the file by its path: the name is what follows its last separator.
   const name = path.win32.basename(d.Filename || d.Attachment || file.name);
-  fs.mkdirSync(path.join(filesRoot, String(requestId)), { recursive: true });
-  fs.writeFileSync(path.join(filesRoot, String(requestId), name), file.content);
+  const folder = path.join(filesRoot, String(requestId));
+  fs.mkdirSync(folder, { recursive: true });
+  fs.writeFileSync(path.join(folder, name), file.content);
+  const attachment = `D:/${requestId}/${name}`;
   const res = await q(`INSERT INTO azteca.requestattachment (requestid, attachedby, attachedbysid, attachment, attachmenttype, comments, datetimeattached)
-    VALUES (?, ?, ?, ?, ?, ?, ?)`, [requestId, user.loginname, user.employeesid, `D:/${requestId}/${name}`, d.AttachmentType || 0, d.Comments, now()]);
-  return ok({ Id: res.insertId, RequestId: requestId, AttachedBy: user.loginname, Attachment: `D:/${requestId}/${name}`, Comments: d.Comments, DateTimeAttached: now() });
+    VALUES (?, ?, ?, ?, ?, ?, ?)`, [requestId, user.loginname, user.employeesid, attachment, d.AttachmentType || 0, d.Comments, now()]);
+  return ok({ Id: res.insertId, RequestId: requestId, AttachedBy: user.loginname, Attachment: attachment, Comments: d.Comments, DateTimeAttached: now() });
 }
 
 async function linkSrWo(query) {

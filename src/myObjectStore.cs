@@ -507,6 +507,10 @@ public class myObjectStore
             createClient();
             string bucketName = bucket.ToLower();
 
+            foreach (string objectName in getObjects(bucketName).Result)
+            {
+                _client.DeleteObject(bucketName, objectName);
+            }
             rc = true;
         }
         catch (AmazonS3Exception ex)

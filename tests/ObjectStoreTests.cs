@@ -28,6 +28,12 @@ namespace CityWorksService.Tests
             // Only a bucket name that the hosts file maps can be reached: the store's own bucket.
             Assert.True(store.bucketExists(bucket));
             Assert.Contains(bucket, store.getBuckets());
+            store.putObject(bucket, "plans/road.txt", Encoding.ASCII.GetBytes("road plan"), 60000);
+            store.putObject(bucket, "readme.txt", Encoding.ASCII.GetBytes("read me"), 60000);
+            Assert.False(store.removeBucket(bucket));
+            Assert.True(store.clearBucket(bucket));
+            Assert.Empty(store.getObjects(bucket).Result);
+            Assert.True(store.bucketExists(bucket));
             Assert.True(store.removeBucket(bucket));
             Assert.False(store.bucketExists(bucket));
             Assert.True(store.createBucket(bucket));

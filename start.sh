@@ -12,5 +12,5 @@ bin="$root/src/bin/Debug/net48"
 rm -f "$root/.run/service.lock"
 mono-service --no-daemon -l:"$root/.run/service.lock" -d:"$bin" "$bin/CityWorksService.exe" &
 svc=$!
-trap 'kill -TERM $svc 2>/dev/null; wait $svc; "$root/stubs/stands.sh" stop' EXIT INT TERM
+trap 'kill -TERM $svc 2>/dev/null || true; wait $svc || true; "$root/stubs/stands.sh" stop' EXIT INT TERM
 wait $svc

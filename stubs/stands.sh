@@ -7,7 +7,7 @@ set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 run="$here/../.run"
 mkdir -p "$run"
-stop_pid() { [ -f "$run/$1.pid" ] && kill "$(cat "$run/$1.pid")" 2>/dev/null; rm -f "$run/$1.pid"; }
+stop_pid() { [ -f "$run/$1.pid" ] && kill "$(cat "$run/$1.pid")" 2>/dev/null || true; rm -f "$run/$1.pid"; }
 case "${1:-start}" in
 start)
   [ -d "$here/node_modules" ] || (cd "$here" && npm install --no-audit --no-fund --silent)

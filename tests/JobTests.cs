@@ -86,10 +86,13 @@ namespace CityWorksService.Tests
         public void ImageIsAttachedToItsRequest()
         {
             int sr = Stands.AddRequest(1001, 3, "Main St");
-            Stands.SetPortal(new { images = new[] { new { Id = 31, RequestId = sr, File = "pothole.png", Lat = 44.2312, Lon = -79.4421 } } });
+            // plain.png carries no property items at all.
+            Stands.SetPortal(new { images = new[] { new { Id = 31, RequestId = sr, File = "pothole.png", Lat = 44.2312, Lon = -79.4421 },
+                new { Id = 32, RequestId = sr, File = "plain.png", Lat = 44.2312, Lon = -79.4421 } } });
             Run();
 
-            Assert.Equal("D:/" + sr + "/image31.jpg", Db("SELECT attachment FROM azteca.requestattachment WHERE requestid = @r AND attachedby = 'PATROLSERVICE'", "@r", sr));
+            Assert.Equal("D:/" + sr + "/image31.jpg,D:/" + sr + "/image32.jpg",
+                Db("SELECT GROUP_CONCAT(attachment ORDER BY attachment) FROM azteca.requestattachment WHERE requestid = @r AND attachedby = 'PATROLSERVICE'", "@r", sr));
             byte[] jpeg = File.ReadAllBytes(Path.Combine(Files, sr.ToString(), "image31.jpg"));
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, jpeg.Take(2));
             Assert.True((bool)Stands.Portal()["images"][0]["Done"]);
@@ -136,9 +139,9 @@ namespace CityWorksService.Tests
         public void ChangedCommentsGoToThePortal()
         {
             int sr = Stands.AddRequest(1001, 3, "Main St");
-            Stands.Sql("INSERT INTO azteca.requestcomment (requestid, seqid, comments) VALUES (@r, 1, 'Reported'), (@r, 2, @c)", "@r", sr, "@c", "Called back\r\nno answer");
+            Stands.Sql("INSERT INTO azteca.requestcomment (requestid, seqid, comments) VALUES (@r, 1, 'Signalé'), (@r, 2, @c)", "@r", sr, "@c", "Called back\r\nno answer");
             Run();
-            Assert.Equal("Reported|Called back|no answer", (string)Held(sr)["Comment"]);
+            Assert.Equal("Signalé|Called back|no answer", (string)Held(sr)["Comment"]);
 
             Stands.Config["NewCityWorks"] = true;
             Stands.Sql("INSERT INTO azteca.servicerequestcomment (requestid, comments, authorsid, datecreated) VALUES (@r, 'Checked', 10, @d), (@r, 'By Ann: earlier', 11, @d)",

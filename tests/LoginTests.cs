@@ -49,8 +49,13 @@ namespace CityWorksService.Tests
         }
 
         [Fact]
-        public void WrongPasswordIsRefused()
+        public void PasswordIsSentAsGivenAndAWrongOneRefused()
         {
+            Stands.Sql("UPDATE azteca.employee SET password = @p WHERE loginname = 'PATROLSERVICE'", "@p", "p&ss+word#1");
+            Stands.Config["cityWorksPassword"] = "p&ss+word#1";
+            Assert.Equal(32, WebService.Token.Length);
+
+            Stands.SetToken(string.Empty, DateTime.MinValue);
             Stands.Config["cityWorksPassword"] = "wrong";
             Assert.Equal(string.Empty, WebService.Token);
             Assert.Contains("Token err status: 1 Mess: Invalid login name or password", Stands.LogText());

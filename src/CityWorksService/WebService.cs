@@ -2,6 +2,7 @@ using CityWorksAPI.Models;
 using CityWorksService.Properties;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -52,8 +53,8 @@ namespace CityWorksService
                         messLog.Flush ("Token login {0}", Settings.Default.cityWorksUser);
 
                         // The newer API puts Authenticate under "General/"; the login JSON is
-                        // passed in the query string.
-                        APIResponse resp = PerformCWGet(string.Format("{1}Authentication/Authenticate?data={0}", jsonLogin, Settings.Default.NewCityWorks ? "General/" : string.Empty));
+                        // escaped into the query string.
+                        APIResponse resp = PerformCWGet(string.Format("{1}Authentication/Authenticate?data={0}", Uri.EscapeDataString(jsonLogin), Settings.Default.NewCityWorks ? "General/" : string.Empty));
                         if (resp.Status == 0)
                         {
                             AuthToken ret = resp.Value.ToObject<AuthToken>();
@@ -62,7 +63,7 @@ namespace CityWorksService
                             {
                                 // The newer API reports no expiry, so the 24 hours requested are
                                 // assumed.
-                                cityWorksExpires = DateTime.Now.AddMilliseconds(expireDur);
+                                cityWorksExpires = DateTime.UtcNow.AddMilliseconds(expireDur);
                             }
                             else
                             {
@@ -97,7 +98,7 @@ namespace CityWorksService
 		
 		public static string SimpleJSON (string fieldName, string value)
 		{
-			return "{'" + fieldName + "':'" + value + "'}";
+			return "{'" + fieldName + "':" + JsonConvert.ToString(value, '\'') + "}";
 		}
 		
 		// types supported: string, int, double, long, DateTime
@@ -126,7 +127,7 @@ namespace CityWorksService
 				}
 				else if (one.Value is double)
 				{
-					ret.Append ((double)one.Value);
+					ret.Append (((double)one.Value).ToString(CultureInfo.InvariantCulture));
 				}
 				else if (one.Value is long)
 				{
@@ -174,7 +175,7 @@ namespace CityWorksService
 				}
 				else if (one.Value is double)
 				{
-					ret.Append ((double)one.Value);
+					ret.Append (((double)one.Value).ToString(CultureInfo.InvariantCulture));
 				}
 				else if (one.Value is long)
 				{
@@ -182,7 +183,7 @@ namespace CityWorksService
 				}
 				else if (one.Value is decimal)
 				{
-					ret.Append ((decimal)one.Value);
+					ret.Append (((decimal)one.Value).ToString(CultureInfo.InvariantCulture));
 				}
 				else if (one.Value is DateTime)
 				{
@@ -253,8 +254,7 @@ namespace CityWorksService
                 request.KeepAlive = true;
                 request.Method = "Post";
 
-                // ASCII encoding turns non-ASCII characters into '?'.
-                byte[] byteData = Encoding.ASCII.GetBytes(post);
+                byte[] byteData = Encoding.UTF8.GetBytes(post);
                 request.ContentLength = byteData.Length;
                 request.ContentType = "text/json";
                 using (Stream postStream = request.GetRequestStream())

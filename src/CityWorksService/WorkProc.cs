@@ -242,8 +242,9 @@ namespace CityWorksService
             return null;
         }
 
-        private void saveImage(string fileName, string outputName, string comment, double dlat, double dlon)
+        private bool saveImage(string fileName, string outputName, string comment, double dlat, double dlon)
         {
+            bool rc = false;
             try {
 			byte[] fileBytes = null;
 			using (FileStream FS = new FileStream(fileName, FileMode.Open)) {
@@ -255,13 +256,14 @@ namespace CityWorksService
 				try {
 					using (MemoryStream imgStream = new MemoryStream(fileBytes, false))
 					{
-						System.Drawing.Image img = System.Drawing.Image.FromStream(imgStream);
+						using (System.Drawing.Image img = System.Drawing.Image.FromStream(imgStream))
+						{
 						List<int> propIds = new List<int>(img.PropertyIdList);
 						if (propIds.Contains(2) == false) {
 							NorleRio.GPSRational lat = new GPSRational(dlat);
 							NorleRio.GPSRational lon = new GPSRational(dlon);
 
-							PropertyItem propLat = img.PropertyItems[0];
+							PropertyItem propLat = img.PropertyItems.Length > 0 ? img.PropertyItems[0] : (PropertyItem)Activator.CreateInstance(typeof(PropertyItem), true);
 							propLat.Id = 1;
 							propLat.Type = 2;
 							propLat.Len = 2;
@@ -285,7 +287,7 @@ namespace CityWorksService
 						}
 
 						if (propIds.Contains(0x9286) == false) {
-							PropertyItem prop = img.PropertyItems[0];
+							PropertyItem prop = img.PropertyItems.Length > 0 ? img.PropertyItems[0] : (PropertyItem)Activator.CreateInstance(typeof(PropertyItem), true);
 							prop.Id = 0x9286;
 							prop.Type = 2;
 							prop.Value = System.Text.Encoding.ASCII.GetBytes(string.Format("{0}\0", comment));
@@ -298,6 +300,8 @@ namespace CityWorksService
 						using (FileStream FS = new FileStream(outputName, FileMode.Create)) {
 							img.Save(FS, GetEncoder(ImageFormat.Jpeg), ep);
 						}
+						rc = true;
+						}
 					}
 				} catch (Exception ex) {
 					messLog.Flush("saveImage() exception1: {0}", ex.Message);
@@ -306,6 +310,7 @@ namespace CityWorksService
             } catch (Exception ex) {
                 messLog.Flush("saveImage() exception2: {0}", ex.Message);
             }
+            return rc;
         }
 
         private void CheckForImages()
@@ -342,7 +347,8 @@ namespace CityWorksService
                         {
                             string f2 = string.Format("{0}images\\image{1}.jpg", path, i.Id);
                             files.Add(f2);
-                            saveImage(f, f2, string.Format("SR: {0}", i.RequestId), (double)i.Lat, (double)i.Lon);
+                            if (!saveImage(f, f2, string.Format("SR: {0}", i.RequestId), (double)i.Lat, (double)i.Lon))
+                                continue;
                             idList.RequestIds.Add(i.Id.ToString());
 
                             string jsonValues;
@@ -530,7 +536,7 @@ namespace CityWorksService
                                         }
                                         else
                                         {
-                                            string root = Path.ChangeExtension(destImagePath, string.Empty);
+                                            string root = Path.ChangeExtension(destImagePath, null);
                                             if (root.Length > 5)
                                                 url = root.Substring(5);
                                             else

@@ -14,6 +14,7 @@ namespace CityWorksService
         NorleRio.MessLog messLog;
         WorkProc worker = new WorkProc();
         bool NeedYards = true;
+        bool Stopped = false;
 
         public svcCityWorks()
         {
@@ -25,6 +26,7 @@ namespace CityWorksService
         protected override void OnStart(string[] args)
         {
             NeedYards = true;
+            Stopped = false;
             messLog = new NorleRio.MessLog("log\\CityWorksService.log", true, true, true);
             worker.ResetTimers();
 
@@ -37,6 +39,7 @@ namespace CityWorksService
 
         protected override void OnStop()
         {
+            Stopped = true;
             mainTimer.Enabled = false;
             messLog.Flush("CityWorks Service Stopped");
         }
@@ -44,7 +47,7 @@ namespace CityWorksService
         private void mainTimer_Tick(object sender, EventArgs e)
         {
             // The timer is stopped during the work so ticks never overlap; finally restarts it
-            // even after an exception.
+            // even after an exception, unless the service was stopped meanwhile.
             mainTimer.Enabled = false;
             try
             {
@@ -63,7 +66,7 @@ namespace CityWorksService
             }
             finally
             {
-                mainTimer.Enabled = true;
+                mainTimer.Enabled = !Stopped;
             }
         }
 

@@ -169,7 +169,7 @@ namespace CityWorksService.Tests
             Run();
 
             string sr = Db("SELECT requestid FROM azteca.request");
-            Assert.Equal("SE|624417.650226|Hwy 7 at Main St|Hwy 7 at Main St|Patrol|",
+            Assert.Equal("SE|624417.636849|Hwy 7 at Main St|Hwy 7 at Main St|Patrol|",
                 Db("SELECT CONCAT(district, '|', srx, '|', problocation, '|', probaddress, '|', resolution, '|', COALESCE(submitto, '')) FROM azteca.request"));
             Assert.Equal("7002", Db("SELECT rcaid FROM cwrca.cw_rca WHERE requestid = @r", "@r", sr));
             Assert.Equal("9100", Db("SELECT workorderid FROM azteca.requestworkorder WHERE requestid = @r", "@r", sr));

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using DataAPI.Models;
 using NorleRio;
 using Xunit;
@@ -26,9 +28,27 @@ namespace CityWorksService.Tests
             w.Add("status", new List<string> { "OPEN", "IP" }, true);
             w.Add("problemsid", new List<int> { 1001, 1002 });
             w.Add("resolution", "null", false);
-            w.SetCompare(w.Add("requestid", 10) - 1, ">");
+            w.SetCompare(w.Add("requestid", 10), ">");
             Assert.Equal("SELECT * FROM r WHERE status in ('OPEN','IP') and problemsid in (1001,1002) and resolution is null and requestid>10",
                 w.BuildWhere("SELECT * FROM r WHERE"));
+            w.Remove("resolution");
+            Assert.Equal("status in ('OPEN','IP') and problemsid in (1001,1002) and requestid>10", w.BuildWhere());
+
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                SqlHelper a = new SqlHelper(SqlHelper.dbType.Oracle);
+                a.Add("srx", 1.5);
+                a.AddAmount("srx", 0.25);
+                a.Add("qty", (string)null);
+                a.AddAmount("qty", 2);
+                Assert.Equal("INSERT INTO t (srx,qty) VALUES (1.75,2)", a.BuildInsert("INSERT INTO t"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -84,11 +104,14 @@ namespace CityWorksService.Tests
             dt.Columns.Add("Note");
             dt.Rows.Add(1, "one");
             dt.Rows.Add(2, DBNull.Value);
+            dt.Rows.Add(3, "Smith, \"Bo\"");
             string dir = Path.Combine(Path.GetTempPath(), "export" + Guid.NewGuid().ToString("N"));
             string fn = Export.ExportCSV(dt, dir);
             Assert.EndsWith(".csv", fn);
             // The folder and the name are joined with backslashes, as on Windows.
-            Assert.Equal("Id,Note\n1,one\n2,\n", File.ReadAllText(dir + "\\\\" + fn).Replace("\r", ""));
+            Assert.Equal("Id,Note\n1,one\n2,\n3,\"Smith, \"\"Bo\"\"\"\n", File.ReadAllText(dir + "\\\\" + fn).Replace("\r", ""));
+            Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), Path.ChangeExtension(fn, ".tmp"))));
+            Assert.Equal(string.Empty, Export.ExportCSV(dt, Path.Combine(dir, "missing", "folder")));
         }
 
         [Fact]
@@ -106,6 +129,13 @@ namespace CityWorksService.Tests
             Assert.Equal(b, myFile.Move(a, b, false, true));
             Assert.False(myFile.Exists(a));
             Assert.Equal("second", File.ReadAllText(b));
+
+            string bare = "backup" + Guid.NewGuid().ToString("N");
+            File.WriteAllText(bare + ".txt", "kept");
+            Assert.Equal(bare + "_1.txt", myFile.BackUp(bare + ".txt"));
+            Assert.Equal("kept", File.ReadAllText(bare + "_1.txt"));
+            File.Delete(bare + ".txt");
+            File.Delete(bare + "_1.txt");
 
             myDirectory.Delete(dir);
             Assert.True(myDirectory.Exists(dir));

@@ -64,6 +64,18 @@ namespace CityWorksService.Tests
                 conn.EndTransaction();
                 Assert.Equal("Kept", Stands.Scalar("SELECT problocation FROM azteca.request WHERE requestid = @id", "@id", id));
             }
+
+            // A commit that fails, here on a lost connection, leaves its error in LastError.
+            SqlConn lost = new SqlConn("MainConn");
+            SqlStmt killed = new SqlStmt(lost);
+            lost.dbConnect();
+            lost.StartTransaction();
+            killed.DoSQLFormat("UPDATE azteca.request SET problocation = 'Lost' WHERE requestid = {0}", id);
+            Assert.True(killed.DoSQL("SELECT CONNECTION_ID() AS id FROM dual"));
+            Stands.Sql("KILL @id", "@id", killed.ifetch("id"));
+            lost.EndTransaction();
+            Assert.NotEqual(string.Empty, lost.LastError);
+            Assert.Equal("Kept", Stands.Scalar("SELECT problocation FROM azteca.request WHERE requestid = @id", "@id", id));
         }
 
         [Fact]
@@ -108,6 +120,19 @@ namespace CityWorksService.Tests
                 Assert.Contains("nosuchcolumn", stmt.LastError);
             }
             Assert.Contains("SQL Error - SELECT nosuchcolumn FROM azteca.request", Stands.LogText());
+
+            // Parameters of a statement that could not connect are not carried to the next one.
+            int id = Stands.AddRequest(1001, 3, "Main St");
+            using (SqlConn conn = new SqlConn("Data Source=127.0.0.1:3307;User ID"))
+            {
+                SqlStmt stmt = new SqlStmt(conn);
+                stmt.Add("@r", 1);
+                Assert.False(stmt.DoSQL("SELECT problocation FROM azteca.request WHERE requestid = @r"));
+                conn.reOpen("MainConn");
+                stmt.Add("@r", id);
+                Assert.True(stmt.DoSQL("SELECT problocation FROM azteca.request WHERE requestid = @r"));
+                Assert.Equal("Main St", stmt.fetch("problocation"));
+            }
         }
 
         [Fact]

@@ -8,11 +8,12 @@ namespace NorleRio
     {
         /// <summary>
         /// The file name comes from a temp file name, for example "tmpA1B2.tmp" becomes
-        /// "tmpA1B2.csv". Only the name is returned, not the folder.
+        /// "tmpA1B2.csv". Only the name is returned, not the folder; it is empty when writing failed.
         /// </summary>
         public static string ExportCSV(DataTable data, string aPath)
         {
             var tf = Path.GetTempFileName();
+            myFile.Delete(tf);
             if (!aPath.EndsWith("\\")) {
                 aPath = aPath + "\\";
             }
@@ -31,9 +32,9 @@ namespace NorleRio
                         string heading = string.Empty;
                         for (int teller = 0; teller < data.Columns.Count; teller++)
                         {
-                            // Fields are joined with plain commas and are not quoted.
+                            // Fields are joined with commas; CsvField quotes those that need it.
                             if (teller > 0) heading = heading + ",";
-                            heading = heading + data.Columns[teller].ColumnName;
+                            heading = heading + CsvField(data.Columns[teller].ColumnName);
                         }
                         wr.WriteLine(heading);
 
@@ -44,16 +45,21 @@ namespace NorleRio
                             {
                                 if (teller > 0) heading = heading + ",";
                                 // Database nulls arrive as DBNull, whose ToString() is empty.
-                                heading = heading + (r[teller] == null ? string.Empty : r[teller].ToString());
+                                heading = heading + CsvField(r[teller] == null ? string.Empty : r[teller].ToString());
                             }
                             wr.WriteLine(heading);
                         }
                     }
                 }
             }
-            catch { }
-            // Returned even if writing failed.
+            catch { fn = string.Empty; }
             return fn;
+        }
+
+        // A field holding a comma, a quote or a line break is quoted, its quotes doubled.
+        private static string CsvField(string field)
+        {
+            return field.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) >= 0 ? "\"" + field.Replace("\"", "\"\"") + "\"" : field;
         }
     }
 }

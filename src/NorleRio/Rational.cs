@@ -66,9 +66,11 @@ namespace NorleRio
             double fractional = normalizedAngleDeg - deg;
             // Example for 127.53253: deg 127, fractional 0.53253, minutes = (int)31.95 = 31.
             int minutes = (int)(fractional * 60);
-            // Rounds to whole seconds: (0.53253 - 31/60) * 3600 = 57.1, plus 0.5 gives 57. The
-            // result can reach 60, and it is not carried into minutes.
+            // Rounds to whole seconds: (0.53253 - 31/60) * 3600 = 57.1, plus 0.5 gives 57. A
+            // result of 60 is carried into minutes, and 60 minutes into degrees.
             int seconds = (int)(((fractional - (minutes / 60.0)) * 3600) + 0.5);
+            if (seconds == 60) { seconds = 0; minutes++; }
+            if (minutes == 60) { minutes = 0; deg++; }
             int denom = 1;
 
             _degrees = new Rational(deg, denom);

@@ -83,6 +83,7 @@ namespace NorleRio
                 }
                 catch (Exception ex)
                 {
+                    LastError = ex.Message;
                     if (Mess != null) Mess.Flush("EndTransaction: " + ex.Message);
                 }
                 trans = null;

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 
 namespace NorleRio
 {
@@ -63,7 +64,7 @@ namespace NorleRio
 		public void Remove(string colName)
 		{
 			int idx = FindIndex(colName);
-			if (idx != -1) { ColumnList.RemoveAt(idx); ValueList.RemoveAt(idx); QuotedList.RemoveAt(idx); }
+			if (idx != -1) { ColumnList.RemoveAt(idx); ValueList.RemoveAt(idx); QuotedList.RemoveAt(idx); if (idx < CompareList.Count) CompareList.RemoveAt(idx); }
 		}
 
 		public int Add(string colName, string value, bool quotes)
@@ -83,7 +84,7 @@ namespace NorleRio
 				ColumnList.Add(CheckCols(colName.ToLower()));
                 ValueList.Add(CheckVals(Value, colName));
 				QuotedList.Add(quotes);
-				ndx = ColumnList.Count;
+				ndx = ColumnList.Count - 1;
 			}
 			return (ndx);
 		}
@@ -115,7 +116,7 @@ namespace NorleRio
 			if (ndx == -1) { ndx=Add(colName, value); }
 			else
 			{
-				ValueList[ndx] = (Convert.ToDouble(ValueList[ndx])+value).ToString();
+				ValueList[ndx] = ((ValueList[ndx].ToString().ToLower() == "null" ? 0 : Convert.ToDouble(ValueList[ndx], CultureInfo.InvariantCulture))+value).ToString(CultureInfo.InvariantCulture);
 			}
 			return(ndx);
 		}
@@ -126,7 +127,7 @@ namespace NorleRio
 			if (ndx == -1) {ndx=Add(colName, value);}
 			else
 			{
-				ValueList[ndx] = (Convert.ToInt32(ValueList[ndx])+value).ToString();
+				ValueList[ndx] = ((ValueList[ndx].ToString().ToLower() == "null" ? 0 : Convert.ToInt32(ValueList[ndx]))+value).ToString();
 			}
 			return(ndx);
 		}
@@ -233,7 +234,7 @@ namespace NorleRio
                         {
                             string intv = v;
                             int di = v.IndexOf('.');
-                            if (di == 0) // leading .2
+                            if (di == -1) // no decimal point
                                 di = intv.Length;
                             if (di > d)
                             {
@@ -270,7 +271,7 @@ namespace NorleRio
 
 		//These aren't quoted since they should be numbers or booleans
 		public int Add(string colName, int i) { return (Add(colName, i.ToString(), false)); }
-		public int Add(string colName, double f) { return (Add(colName, f.ToString(), false)); }
+		public int Add(string colName, double f) { return (Add(colName, f.ToString(CultureInfo.InvariantCulture), false)); }
         public int Add(string colName, Int64 i64) { return (Add(colName, i64.ToString(), false)); }
 
 		// This is bit. It will convert a boolean to a 1 for true and a 0 for false
@@ -365,7 +366,7 @@ namespace NorleRio
 
 				this.ValueList.Add(items);
 				this.QuotedList.Add(quotes);
-				ndx = ColumnList.Count;
+				ndx = ColumnList.Count - 1;
 			}
 			return (ndx);
 		}
@@ -523,7 +524,7 @@ namespace NorleRio
                 string mid = "VALUES";
                 if (output != string.Empty)
                     mid = "output inserted." + output + " " + mid;
-                return BuildInsert("INSERT INTO " + table, mid);
+                return BuildInsert("INSERT INTO " + table, mid, suffix);
             }
             return BuildUpdate("UPDATE " + table + (rowLock?" with (rowlock)":""), suffix);
         }

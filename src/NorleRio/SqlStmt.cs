@@ -222,8 +222,6 @@ namespace NorleRio
                                 }
                                 cmd.Parameters.Add(new OracleParameter(pName, item.Value));
                             }
-
-                            SQLParams.Clear();
                         }
 
                         cmd.CommandTimeout = fParent.defTimeOut;
@@ -292,6 +290,7 @@ namespace NorleRio
                     break;
                 }
             }
+            SQLParams.Clear();
             if (rdr != null)
             {
                 rdrEOF = !rdr.HasRows;
@@ -517,6 +516,7 @@ namespace NorleRio
                 catch
                 {
                 }
+                cmd.Dispose();
                 cmd = null;
             }
         }
@@ -531,6 +531,7 @@ namespace NorleRio
                         cmd.Cancel();
                     }
                     catch { } 
+                    cmd.Dispose();
                     cmd = null;
                 }
                 if (!rdr.IsClosed)

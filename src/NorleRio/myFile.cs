@@ -74,13 +74,13 @@ namespace NorleRio
         public static string Move(string fFilename, string tFilename, bool mkUnique, bool overwrite)
         {
             // Each candidate name is built from the original base name, so "a.txt" becomes
-            // "a_1.txt", then "a_2.txt", never "a_1_2.txt". The separator is always a backslash.
+            // "a_1.txt", then "a_2.txt", never "a_1_2.txt", in the destination's folder.
             if (mkUnique) {
                 // File may already exist, rename file if necessary
                 var uniqueCount = 1;
                 var filen = Path.GetFileNameWithoutExtension(tFilename);
                 while (Exists(tFilename)) 
-                    tFilename = Path.GetDirectoryName(tFilename) + @"\" + filen + "_" + (uniqueCount++) + Path.GetExtension(tFilename);
+                    tFilename = Path.Combine(Path.GetDirectoryName(tFilename), filen + "_" + (uniqueCount++) + Path.GetExtension(tFilename));
             }
             try {
                 // File.Move throws when the destination exists, so it is removed first. After
@@ -125,7 +125,7 @@ namespace NorleRio
                     int uniqueCount = 1;
                     var filen = Path.GetFileNameWithoutExtension(tFilename);
                     while (Exists(tFilename))
-                        tFilename = Path.GetDirectoryName(tFilename) + @"\" + filen + "_" + (uniqueCount++) + Path.GetExtension(tFilename);
+                        tFilename = Path.Combine(Path.GetDirectoryName(tFilename), filen + "_" + (uniqueCount++) + Path.GetExtension(tFilename));
                     // Copy Original File to a New Unique Name
                     System.IO.File.Copy(fFilename, tFilename);
                 }

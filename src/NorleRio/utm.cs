@@ -10,7 +10,7 @@ namespace NorleRio
 
         public static void FromLatLong(double Lat, double Long, out double UTMNorthing, out double UTMEasting, out string Zone)
         {
-            double deg2rad = 0.0174533;
+            double deg2rad = Math.PI / 180.0;
             double equatorialRadius = 6378137.0;
             double eccSquared = 0.00669438;
             double scaleFactor = 0.9996;

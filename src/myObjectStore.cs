@@ -117,6 +117,7 @@ public class myObjectStore
 
         try
         {
+            _lastError = string.Empty;
             createClient();
             foreach (S3Bucket theBucket in _client.ListBuckets().Buckets)
             {
@@ -157,9 +158,9 @@ public class myObjectStore
             reqO.BucketName = bucket.ToLower();
             
             // remove bucket name from prefix - may have slipped in
-            if (pfx.ToLower().StartsWith(bucket.ToLower()))
+            if (pfx.ToLower().StartsWith(bucket.ToLower() + "/"))
             {
-                pfx = pfx.Substring(bucket.Length);
+                pfx = pfx.Substring(bucket.Length + 1);
             }
             if (pfx != string.Empty)
             {
@@ -227,7 +228,7 @@ public class myObjectStore
     }	
 
 	/// <summary>
-	/// Blocks with no time limit until the upload finishes; returns null when the task faulted.
+	/// Blocks with no time limit until the upload finishes; returns null when the task faulted or was cancelled.
 	/// </summary>
 	public PutObjectResponse putObject (string bucket, string objectName, byte[] data)
 	{
@@ -236,12 +237,12 @@ public class myObjectStore
 		Task<PutObjectResponse> t = Task.Run(() => addObject(bucket, objectName, data));
 		DateTime startT = DateTime.UtcNow;
 		
-		while(t.Status != TaskStatus.RanToCompletion && t.Status != TaskStatus.Faulted)
+		while(!t.IsCompleted)
 		{
-			Thread.Sleep(100);
+			Task.WaitAny(new Task[] { t }, 100);
 		}
 		
-		if (t.Status != TaskStatus.Faulted)
+		if (t.Status == TaskStatus.RanToCompletion)
 		{
 			ret = t.Result;
 		}
@@ -260,9 +261,9 @@ public class myObjectStore
 		Task<PutObjectResponse> t = Task.Run(() => addObject(bucket, objectName, data));
 		DateTime startT = DateTime.UtcNow;
 		
-		while(t.Status != TaskStatus.RanToCompletion && t.Status != TaskStatus.Faulted)
+		while(!t.IsCompleted)
 		{
-			Thread.Sleep(100);
+			Task.WaitAny(new Task[] { t }, 100);
 			
 			if (delayMs > 0)
 			{
@@ -274,13 +275,13 @@ public class myObjectStore
 			}
 		}
 		
-		if (ret && t.Status != TaskStatus.Faulted)
+		if (ret && t.Status == TaskStatus.RanToCompletion)
 		{
 			// Success means HTTP 200 exactly.
 			ret = t.Result.HttpStatusCode == HttpStatusCode.OK;
 		}
 		
-		return ret && !(t.Status == TaskStatus.Faulted);
+		return ret && t.Status == TaskStatus.RanToCompletion;
     
 	}
 	
@@ -413,9 +414,9 @@ public class myObjectStore
             bool timedOut = false;
             DateTime startT = DateTime.UtcNow;
 			
-			while(t.Status != TaskStatus.RanToCompletion && t.Status != TaskStatus.Faulted)
+			while(!t.IsCompleted)
 			{
-				Thread.Sleep(100);
+				Task.WaitAny(new Task[] { t }, 100);
                 if (delayMs > 0)
                 {
                     if (DateTime.UtcNow.Subtract(startT).TotalMilliseconds > (double)delayMs)
@@ -451,6 +452,11 @@ public class myObjectStore
         catch (AmazonS3Exception ex)
         {
             setLastError(ex, "getObject");
+        }
+        catch (AggregateException ex)
+        {
+            // The download task faulted or was cancelled.
+            _lastError = "getObject - " + ex.InnerException.Message;
         }
 
         return data;
@@ -543,6 +549,11 @@ public class myObjectStore
         catch (AmazonS3Exception ex)
         {
             setLastError(ex, "getURL");
+        }
+        catch (ArgumentException ex)
+        {
+            // Signature version 4 refuses an expiry beyond seven days.
+            _lastError = "getURL - " + ex.Message;
         }
 
         return rc;

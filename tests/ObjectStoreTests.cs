@@ -62,11 +62,14 @@ namespace CityWorksService.Tests
             List<string> folders = new List<string>();
             Assert.Empty(store.getContents(bucket, "public/CUST", "/", folders, false).Result);
             Assert.Equal(new[] { "public/CUST/1/", "public/CUST/2/" }, folders);
-            string detail = Assert.Single(store.getContents(bucket, bucket + "public/CUST/1", "/", null, true).Result);
+            string detail = Assert.Single(store.getContents(bucket, bucket + "/public/CUST/1", "/", null, true).Result);
             string[] parts = detail.Split('|');
             Assert.Equal("public/CUST/1/a.jpg", parts[0]);
             Assert.Equal(DateTime.Today.Year, DateTime.Parse(parts[1]).Year);
             Assert.Equal("3", parts[2]);
+
+            store.putObject(bucket, bucket + "-old/c.jpg", new byte[] { 6 }, 60000);
+            Assert.Equal(new[] { bucket + "-old/c.jpg" }, store.getContents(bucket, bucket + "-old", "/", null, false).Result);
         }
 
         [Fact]
@@ -92,6 +95,11 @@ namespace CityWorksService.Tests
             {
                 store.createBucket(bucket);
             }
+
+            // A store that cannot be reached gives an empty download, not an exception.
+            myObjectStore down = new myObjectStore(Stands.Config.amzAccessKey, Stands.Config.amzSecretKey, "http://127.0.0.1:1");
+            Assert.Empty(down.getObject(bucket, "notes.txt", 0));
+            Assert.StartsWith("getObject - ", down.lastError);
         }
     }
 }
